@@ -1,0 +1,8 @@
+namespace Draridex.Framework
+{
+    public enum ChannelType
+    {
+        Audio,
+        Video,
+    }
+}

@@ -1,0 +1,22 @@
+namespace std
+{
+  [global::System.Runtime.CompilerServices.NativeCppClass]
+  [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Sequential, Size = 24)]
+  internal struct NativeCppBuffer
+  {
+    private long _value;
+    public static unsafe void CopyConstruct(NativeCppBuffer* destination, NativeCppBuffer* source)
+    {
+      // A null destination skips construction. Destruct has no null check, so it must be given a
+      // constructed buffer.
+      if (destination != null)
+      {
+        global::Module1.AssignNativeContainer(destination, source);
+      }
+    }
+    public static unsafe void Destruct(NativeCppBuffer* buffer)
+    {
+      global::Module1.ReleaseNativeContainer(buffer);
+    }
+  }
+}
