@@ -9,10 +9,15 @@ namespace Draridex.GazeTracking.DataModels
         Fixed = 1,
     }
 
+    /// <summary>
+    /// None and Preview are other names of Tracking, the idle mode.
+    /// </summary>
     public enum GazeTrackingMode : int
     {
         Tracking = 0,
         Recording = 1,
         Calibration = 2,
+        None = Tracking,
+        Preview = Tracking,
     }
 }

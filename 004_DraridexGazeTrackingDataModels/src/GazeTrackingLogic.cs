@@ -161,6 +161,16 @@ namespace Draridex.GazeTracking.DataModels
         public GazeTrackingMode Mode
         {
             get { return _mode; }
+            set
+            {
+                var oldMode = _mode;
+                if (SetProperty(ref _mode, value))
+                {
+                    OnModeChanged(oldMode, value);
+                    UpdateCurrentPage();
+                    UpdateFrontCameraImage();
+                }
+            }
         }
 
         public Int32Rect EyeCameraRoi
@@ -261,7 +271,7 @@ namespace Draridex.GazeTracking.DataModels
             {
                 return _calibrationMarkerSize;
             }
-            private set
+            set
             {
                 SetProperty(ref _calibrationMarkerSize, value);
             }
@@ -435,8 +445,7 @@ namespace Draridex.GazeTracking.DataModels
                 GazePositionMarkerSizeGrowingSpeed = settings.GazePositionMarkerSizeGrowingSpeed;
                 IsGazePositionRecordingEnabled = settings.IsGazePositionRecordingEnabled;
                 IsTimestampRecordingEnabled = settings.IsTimestampRecordingEnabled;
-                // Set through the private setter, so the calibration marker size can only come
-                // from settings.
+                // The calibration page's mouse wheel changes it later; SaveSettings keeps that size.
                 CalibrationMarkerSize = settings.CalibrationMarkerSize;
                 DisplayIntensityLevel = settings.DisplayIntensityLevel;
             }

@@ -633,6 +633,15 @@ namespace Draridex.GazeTracking.ViewModels
       return Logic != null && Mode == GazeTrackingMode.Recording;
     }
 
+    private void ShowSettingsDialogCommandOnExecute()
+    {
+      RaiseServiceRequested(new WindowManagementServiceRequest
+      {
+        Action = WindowManagementAction.Show,
+        WindowTypeName = typeof(SettingsWindow).FullName
+      });
+    }
+
     private bool ShowSettingsDialogCommandOnCanExecute()
     {
       // Settings can be opened only when idle.

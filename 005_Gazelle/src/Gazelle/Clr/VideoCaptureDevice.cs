@@ -6,6 +6,7 @@ using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Runtime.Versioning;
 using Gazette.ComponentModel;
+using std;
 namespace Gazelle.Clr
 {
     public partial class VideoCaptureDevice : BindableBase, System.IDisposable

@@ -1,0 +1,6 @@
+namespace Gazelle.Clr
+{
+    public class AudioRenderDevice : AudioDevice
+    {
+    }
+}
