@@ -30,5 +30,17 @@ namespace Draridex.DataModels
             get { return (int)this["NetworkMediaPort"]; }
             set { this["NetworkMediaPort"] = value; }
         }
+
+        /// <summary>
+        /// Where the detection request goes: this machine by default; the LAN broadcast address
+        /// (e.g. 192.168.1.255) searches the local network.
+        /// </summary>
+        [System.Configuration.UserScopedSetting]
+        [System.Configuration.DefaultSettingValue("127.0.0.1")]
+        public string NetworkMediaServerAddress
+        {
+            get { return this["NetworkMediaServerAddress"] as string; }
+            set { this["NetworkMediaServerAddress"] = value; }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using Draridex.ViewModels;
+using Gazette.Windows.Interactivity;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -11,8 +12,12 @@ namespace Draridex.Views
     {
         public ChannelSelectionPage()
         {
-            // This page only loads its markup and adds no code of its own.
+            // The markup makes the view model; the page passes its Unloaded to it and opens the
+            // network media settings window it asks for.
             InitializeComponent();
+            var viewModel = (ChannelSelectionPageViewModel)DataContext;
+            ViewServices.Attach(this, viewModel);
+            Unloaded += (sender, e) => ViewServices.Execute(viewModel.PageUnloadedCommand, e);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using Draridex.ViewModels;
+using Gazette.Windows.Interactivity;
 
 namespace Draridex.Views
 {
@@ -10,8 +12,10 @@ namespace Draridex.Views
     {
         public LogicSelectionPage()
         {
-            // This page only loads its markup and adds no code of its own.
+            // The markup makes the view model; the page passes its Unloaded to it.
             InitializeComponent();
+            var viewModel = (LogicSelectionPageViewModel)DataContext;
+            Unloaded += (sender, e) => ViewServices.Execute(viewModel.PageUnloadedCommand, e);
         }
     }
 }

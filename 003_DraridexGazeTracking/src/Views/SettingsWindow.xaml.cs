@@ -1,4 +1,6 @@
 using System.Windows;
+using Draridex.GazeTracking.ViewModels;
+using Gazette.Windows.Interactivity;
 
 namespace Draridex.GazeTracking.Views
 {
@@ -8,11 +10,17 @@ namespace Draridex.GazeTracking.Views
     public partial class SettingsWindow : Window
     {
         /// <summary>
-        /// Loads the XAML. The window declares no content or settings.
+        /// Loads the XAML, which declares the view model and the settings it edits.
         /// </summary>
         public SettingsWindow()
         {
             InitializeComponent();
+
+            // The window answers the view model's select folder request. Once it is closed, the
+            // view model lets go of the logic, so the logic no longer holds the closed window.
+            var viewModel = (SettingsWindowViewModel)DataContext;
+            ViewServices.Attach(this, viewModel);
+            Closed += (sender, e) => viewModel.Logic = null;
         }
     }
 }

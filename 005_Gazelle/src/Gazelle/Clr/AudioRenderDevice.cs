@@ -1,6 +1,9 @@
 namespace Gazelle.Clr
 {
-    public class AudioRenderDevice : AudioDevice
+  public class AudioRenderDevice : AudioDevice
+  {
+    internal AudioRenderDevice(long device) : base(device)
     {
     }
+  }
 }

@@ -34,9 +34,13 @@ namespace Gazelle.Clr
         RotationU180 = 1,
     }
 
+    /// <summary>
+    /// Failed: the sink could not listen on its port and stays stopped.
+    /// </summary>
     public enum NetworkSinkServiceState
     {
         Stopped,
         Running,
+        Failed,
     }
 }
