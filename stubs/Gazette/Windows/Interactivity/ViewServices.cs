@@ -30,7 +30,7 @@ namespace Gazette.Windows.Interactivity
             }
         }
 
-        public static object Answer(FrameworkElement view, object request)
+        private static object Answer(FrameworkElement view, object request)
         {
             var owner = view as Window ?? Window.GetWindow(view);
             switch (request)
