@@ -100,6 +100,13 @@ namespace Draridex.Tests
             Assert.Null(CalibrationMapping.Compute(samples.Take(2).Append(samples[9]).ToList()));
             // Three points on a line determine no affine mapping.
             Assert.Null(CalibrationMapping.Compute(samples.Take(3).ToList()));
+
+            // Two rows of three with a pixel of eye noise leave the second-order terms to the noise.
+            var eyes = new[] { (271, 199), (320, 201), (369, 200), (270, 281), (321, 279), (370, 280) };
+            var rows = eyes.Select((e, i) => Sample(i, e.Item1, e.Item2, 4 * (270 + i % 3 * 50) - 960, 3.5 * (200 + i / 3 * 80) - 600)).ToList();
+            CalibrationMapping.Compute(rows).Map(320, 240, out x, out y);
+            Assert.InRange(x, 310, 330);
+            Assert.InRange(y, 230, 250);
         }
 
         [Fact]

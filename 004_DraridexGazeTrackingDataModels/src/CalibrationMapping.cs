@@ -22,9 +22,10 @@ namespace Draridex.GazeTracking.DataModels
     /// fitted by least squares to the samples enabled for it (EnabledX, EnabledY), a sample being
     /// the mean eye position of its points and its Origin: a second-order polynomial (1, u, v, uv,
     /// u^2, v^2) of the eye position relative to the samples' eye centre (u, v, scaled to about 1)
-    /// with six samples or more, an affine one (1, u, v) with three to five or when the polynomial's
-    /// system is singular (e.g. all points on two lines). Fewer than three samples, or samples on
-    /// one line, give no mapping.
+    /// with six samples or more, an affine one (1, u, v) with three to five or when the samples
+    /// hardly determine the second-order terms (e.g. all points on two rows, two columns or one
+    /// ellipse), which the eye's pixel noise would then fix. Fewer than three samples, or samples
+    /// on one line, give no mapping.
     /// </summary>
     public sealed class CalibrationMapping
     {
@@ -150,7 +151,7 @@ namespace Draridex.GazeTracking.DataModels
 
         /// <summary>
         /// Solves the normal equations by Gauss-Jordan elimination with partial pivoting, with six
-        /// terms when there are samples enough, else (or when singular) with three.
+        /// terms when there are samples enough, else (or when they do not determine them) with three.
         /// </summary>
         private static double[] Fit(List<double[]> terms, List<double> targets)
         {
@@ -183,8 +184,10 @@ namespace Draridex.GazeTracking.DataModels
                     }
 
                     // The terms are scaled to about 1, so a pivot this small relative to the sample
-                    // count means the samples do not determine the terms.
-                    isSingular = Math.Abs(matrix[pivot, column]) < 1e-9 * terms.Count;
+                    // count means the samples do not determine the term. A second-order term that
+                    // varies over the samples by less than a tenth of their spread beyond what the
+                    // terms before it give would be fixed by the eye's pixel noise alone.
+                    isSingular = Math.Abs(matrix[pivot, column]) < ((column < 3) ? 1e-9 : 1e-2) * terms.Count;
                     for (var j = 0; (j <= count) && !isSingular; j++)
                     {
                         var swap = matrix[column, j];

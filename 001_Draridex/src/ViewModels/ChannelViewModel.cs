@@ -30,11 +30,6 @@ namespace Draridex.ViewModels
             get { return Channel.Name; }
         }
 
-        public bool IsOptional
-        {
-            get { return Channel.IsOptional; }
-        }
-
         public ObservableCollection<ChannelTarget> Targets
         {
             get { return _targets; }
