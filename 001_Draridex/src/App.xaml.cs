@@ -34,12 +34,17 @@ namespace Draridex
             pleaseWaitWindowViewModel.Task = _mainDataModel.InitializeChannelTargetsAsync();
             // Returns when the view model hides the window after the task. The please-wait window
             // was the first main window: it closes only once the real one has taken its place. A
-            // failed task was reported and ends the program, without the main window.
+            // failed task is reported here and ends the program, without the main window.
             pleaseWaitWindow.ShowDialog();
             if (pleaseWaitWindowViewModel.Task.IsCompletedSuccessfully)
             {
                 MainWindow = new MainWindow();
                 MainWindow.Show();
+            }
+            else
+            {
+                MessageBox.Show(pleaseWaitWindowViewModel.Task.Exception.GetBaseException().Message, Draridex.Properties.Resources.ErrorMessageBoxTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+                Shutdown(1);
             }
 
             pleaseWaitWindow.Close();

@@ -121,7 +121,8 @@ namespace Draridex.Framework
             UpdateIsReady();
             break;
           default:
-            // Reset reports no old items, so handlers on cleared channels are not detached here.
+            // Reset reports no old items, so cleared channels are detached at their next change,
+            // in ChannelOnPropertyChanged.
             if (e.OldItems != null)
             {
               foreach (Channel channel in e.OldItems)
@@ -140,6 +141,12 @@ namespace Draridex.Framework
     {
       if (sender is Channel channel)
       {
+        if (!Channels.Contains(channel))
+        {
+          channel.PropertyChanged -= ChannelOnPropertyChanged;
+          return;
+        }
+
         switch (e.PropertyName)
         {
           case nameof(Channel.Target):

@@ -19,7 +19,7 @@ namespace Draridex.Framework
             : base(device.Name, device.Id)
         {
             Device = device;
-            Device.IsRunning = IsRunning;
+            IsRunning = Device.IsRunning;
             ActualFrameRate = Device.ActualFrameRate;
 
             Device.PropertyChanged += DeviceOnPropertyChanged;

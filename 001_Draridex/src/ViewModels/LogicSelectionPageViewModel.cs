@@ -98,7 +98,7 @@ namespace Draridex.ViewModels
             // UI thread because bound properties and command notifications must change there.
             if (Equals(Dispatcher.Thread, Thread.CurrentThread))
             {
-                if (sender is MainDataModel mainDataModel)
+                if (sender is MainDataModel mainDataModel && mainDataModel == MainDataModel)
                 {
                     switch (e.PropertyName)
                     {
@@ -120,7 +120,7 @@ namespace Draridex.ViewModels
             {
                 // BeginInvoke queues the same handler asynchronously, so the change is applied
                 // after the raising thread moves on; the values are read again on the UI thread at
-                // that point.
+                // that point, and only while that model is still the attached one.
                 Dispatcher.BeginInvoke(new PropertyChangedEventHandler(MainDataModelOnPropertyChanged), sender, e);
             }
         }

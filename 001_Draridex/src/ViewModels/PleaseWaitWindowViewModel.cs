@@ -57,11 +57,12 @@ namespace Draridex.ViewModels
 
         /// <summary>
         /// Async void because it runs as a command handler; if Task is null, awaiting it throws a
-        /// NullReferenceException here, so Task must be set before the window loads.
+        /// NullReferenceException here, so Task must be set before the window loads. A failure of
+        /// Task is not thrown here: it stays on Task, where the owner of the window reads it.
         /// </summary>
         private async void WindowOnLoadedCommandOnExecute(RoutedEventArgs e)
         {
-            await Task;
+            await Task.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing | ConfigureAwaitOptions.ContinueOnCapturedContext);
             
             // Hide is requested only after the awaited work finishes, so the window stays visible
             // for the whole run.

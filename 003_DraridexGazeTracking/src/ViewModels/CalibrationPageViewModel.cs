@@ -376,9 +376,11 @@ namespace Draridex.GazeTracking.ViewModels
 
         private void PageUnloadedCommandOnExecute(RoutedEventArgs e)
         {
-            // Going through the setter detaches the PropertyChanged handler, so the logic no
-            // longer references this view model, clears the mirrored state and disables every
-            // command.
+            // The marker hides first, so the system cursor comes back even though the leave
+            // command is disabled next. Going through the setter detaches the PropertyChanged
+            // handler, so the logic no longer references this view model, clears the mirrored
+            // state and disables every command.
+            IsMarkerVisible = false;
             Logic = null;
         }
 

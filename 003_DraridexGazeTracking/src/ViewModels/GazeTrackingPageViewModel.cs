@@ -366,9 +366,10 @@ namespace Draridex.GazeTracking.ViewModels
         return;
       }
 
-      // Senders other than GazeTrackingLogic, and property names not listed, are ignored.
+      // Senders other than the current Logic, such as one cleared or replaced while its change was
+      // queued, and property names not listed, are ignored.
       var logic = sender as GazeTrackingLogic;
-      if (logic != null)
+      if (logic != null && logic == Logic)
         switch (e.PropertyName)
         {
           case "ErrorMessage":
