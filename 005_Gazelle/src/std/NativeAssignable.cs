@@ -11,7 +11,7 @@ namespace std
     {
       if (destination != null)
       {
-        global::Module1.AssignPointer(destination, source);
+        global::NativeMethods.AssignPointer(destination, source);
       }
     }
   }

@@ -11,12 +11,12 @@ namespace std
       // constructed buffer.
       if (destination != null)
       {
-        global::Module1.AssignNativeContainer(destination, source);
+        global::NativeMethods.AssignNativeContainer(destination, source);
       }
     }
     public static unsafe void Destruct(NativeCppBuffer* buffer)
     {
-      global::Module1.ReleaseNativeContainer(buffer);
+      global::NativeMethods.ReleaseNativeContainer(buffer);
     }
   }
 }

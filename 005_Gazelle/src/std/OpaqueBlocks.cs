@@ -2,13 +2,13 @@ using System.Runtime.InteropServices;
 
 namespace std
 {
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct OpaqueBlock77Size16 { private long _value; }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct OpaqueBlock81Size16 { private long _value; }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct OpaqueBlock89Size16 { private long _value; }
-    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct OpaqueBlock59Size64 { private long _value; }
-    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct OpaqueBlock61Size64 { private long _value; }
-    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct OpaqueBlock64Size64 { private long _value; }
-    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct OpaqueBlock67Size64 { private long _value; }
-    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct OpaqueBlock70Size64 { private long _value; }
-    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct OpaqueBlock71Size64 { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct AudioDevicePointer { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct NetworkAudioSinkPointer { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct VideoCaptureDevicePointer { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct CaptureSampleDataReceivedRegistrationToken { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct PropertyChangedRegistrationToken { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct SinkSampleDataReceivedRegistrationToken { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct CollectionChangedRegistrationToken { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct FrameCapturedRegistrationToken { private long _value; }
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct FrameErrorOccurredRegistrationToken { private long _value; }
 }

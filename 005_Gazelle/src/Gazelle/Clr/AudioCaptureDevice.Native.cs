@@ -6,7 +6,7 @@ namespace Gazelle.Clr
   {
     internal unsafe AudioCaptureDevice(long device) : base(device)
     {
-      _captureDeviceOnSampleDataReceivedRegistrationToken = NativeCallbacks.Register<global::std.OpaqueBlock59Size64, AudioCaptureDevice>(device, "SampleDataReceived", this, (d, e) => d.CaptureDeviceOnSampleDataReceived((SampleBlock)e));
+      _captureDeviceOnSampleDataReceivedRegistrationToken = NativeCallbacks.Register<global::std.CaptureSampleDataReceivedRegistrationToken, AudioCaptureDevice>(device, "SampleDataReceived", this, (d, e) => d.CaptureDeviceOnSampleDataReceived((SampleBlock)e));
     }
 
     /// <summary>
@@ -14,7 +14,7 @@ namespace Gazelle.Clr
     /// </summary>
     private void CaptureDeviceOnSampleDataReceived(SampleBlock block)
     {
-      raise_SampleDataReceived(this, NativeSamples.Take(ref _sampleBuffer1, ref _sampleBuffer2, block));
+      RaiseSampleDataReceived(this, NativeSamples.Take(ref _sampleBuffer1, ref _sampleBuffer2, block));
     }
 
     private unsafe void ReleaseNative()

@@ -8,7 +8,7 @@ namespace Gazelle.Clr
     /// synchronized.
     /// </summary>
     private AudioSampleDataEventHandler? _sampleDataReceived;
-    private unsafe global::std.OpaqueBlock59Size64* _captureDeviceOnSampleDataReceivedRegistrationToken;
+    private unsafe global::std.CaptureSampleDataReceivedRegistrationToken* _captureDeviceOnSampleDataReceivedRegistrationToken;
     private float[] _sampleBuffer1;
     private float[] _sampleBuffer2;
     public event AudioSampleDataEventHandler? SampleDataReceived
@@ -28,14 +28,14 @@ namespace Gazelle.Clr
         global::System.GC.KeepAlive(this);
       }
     }
-    protected void raise_SampleDataReceived(object? value0, global::Gazelle.Clr.AudioSampleDataEventArgs value1)
+    protected void RaiseSampleDataReceived(object? sender, global::Gazelle.Clr.AudioSampleDataEventArgs e)
     {
       // Copying the delegate into a local first means a handler removed during the check cannot
       // leave a null to invoke.
       var handler = _sampleDataReceived;
       if (handler != null)
       {
-        handler.Invoke(value0, value1);
+        handler.Invoke(sender, e);
       }
     }
     private void Destroy()

@@ -9,7 +9,7 @@ namespace Gazelle.Clr
     /// </summary>
     internal unsafe AudioDevice(long device)
     {
-      _device = NativeHandle.Share<global::std.OpaqueBlock77Size16>(device);
+      _device = NativeHandle.Share<global::std.AudioDevicePointer>(device);
       var native = Native;
       _id = native.Id;
       _name = native.Name;
@@ -17,7 +17,7 @@ namespace Gazelle.Clr
       _channelCount = native.ChannelCount;
       _samplingRate = native.SamplingRate;
       _isRunning = native.IsRunning;
-      _deviceOnPropertyChangedRegistrationToken = NativeCallbacks.Register<global::std.OpaqueBlock61Size64, AudioDevice>(device, "PropertyChanged", this, (d, e) => d.DeviceOnPropertyChanged());
+      _deviceOnPropertyChangedRegistrationToken = NativeCallbacks.Register<global::std.PropertyChangedRegistrationToken, AudioDevice>(device, "PropertyChanged", this, (d, e) => d.DeviceOnPropertyChanged());
     }
 
     ~AudioDevice()

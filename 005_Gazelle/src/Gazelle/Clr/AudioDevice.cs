@@ -4,8 +4,8 @@ namespace Gazelle.Clr
     : global::Gazette.ComponentModel.BindableBase
     , global::System.IDisposable
   {
-    private unsafe global::std.OpaqueBlock77Size16* _device;
-    private unsafe global::std.OpaqueBlock61Size64* _deviceOnPropertyChangedRegistrationToken;
+    private unsafe global::std.AudioDevicePointer* _device;
+    private unsafe global::std.PropertyChangedRegistrationToken* _deviceOnPropertyChangedRegistrationToken;
     private string _id;
     private string _name;
     private int _bitDepth;
@@ -30,7 +30,7 @@ namespace Gazelle.Clr
         // Writes the new running state into the native device at offset 216 from its pointer; the
         // cached _isRunning is not changed here, so the getter can return the old value until it
         // is refreshed.
-        global::Module1.aqf(*(long*)Device + 216L, value);
+        global::NativeMethods.SetIsRunning(*(long*)Device + global::GazelleCore.NativeAudioDevice.IsRunningOffset, value);
         // Keeps this object reachable until the native write finishes, so a finalizer cannot
         // release the device during the call.
         global::System.GC.KeepAlive(this);
@@ -40,7 +40,7 @@ namespace Gazelle.Clr
     {
       ReleaseNative();
     }
-    internal unsafe global::std.OpaqueBlock77Size16* Device { get { return _device; } }
+    internal unsafe global::std.AudioDevicePointer* Device { get { return _device; } }
     [global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
     {

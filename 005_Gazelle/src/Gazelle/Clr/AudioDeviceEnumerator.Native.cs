@@ -21,9 +21,9 @@ namespace Gazelle.Clr
       EnumeratorRenderDevicesOnCollectionChanged();
       EnumeratorCaptureDevicesOnCollectionChanged();
       EnumeratorOnPropertyChanged();
-      _enumeratorOnPropertyChangedRegistrationToken = NativeCallbacks.Register<global::std.OpaqueBlock61Size64, AudioDeviceEnumerator>(native.Address, "PropertyChanged", this, (o, e) => o.EnumeratorOnPropertyChanged());
-      _enumeratorRenderDevicesOnCollectionChangedRegistrationToken = NativeCallbacks.Register<global::std.OpaqueBlock67Size64, AudioDeviceEnumerator>(native.Address, "RenderDevices.CollectionChanged", this, (o, e) => o.EnumeratorRenderDevicesOnCollectionChanged());
-      _enumeratorCaptureDevicesOnCollectionChangedRegistrationToken = NativeCallbacks.Register<global::std.OpaqueBlock67Size64, AudioDeviceEnumerator>(native.Address, "CaptureDevices.CollectionChanged", this, (o, e) => o.EnumeratorCaptureDevicesOnCollectionChanged());
+      _enumeratorOnPropertyChangedRegistrationToken = NativeCallbacks.Register<global::std.PropertyChangedRegistrationToken, AudioDeviceEnumerator>(native.Address, "PropertyChanged", this, (o, e) => o.EnumeratorOnPropertyChanged());
+      _enumeratorRenderDevicesOnCollectionChangedRegistrationToken = NativeCallbacks.Register<global::std.CollectionChangedRegistrationToken, AudioDeviceEnumerator>(native.Address, "RenderDevices.CollectionChanged", this, (o, e) => o.EnumeratorRenderDevicesOnCollectionChanged());
+      _enumeratorCaptureDevicesOnCollectionChangedRegistrationToken = NativeCallbacks.Register<global::std.CollectionChangedRegistrationToken, AudioDeviceEnumerator>(native.Address, "CaptureDevices.CollectionChanged", this, (o, e) => o.EnumeratorCaptureDevicesOnCollectionChanged());
     }
 
     ~AudioDeviceEnumerator()

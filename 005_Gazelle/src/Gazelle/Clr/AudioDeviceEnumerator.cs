@@ -5,9 +5,9 @@ namespace Gazelle.Clr
     , global::System.IDisposable
   {
     private unsafe global::Gazelle.Core.AudioDeviceEnumerator* _enumerator;
-    private unsafe global::std.OpaqueBlock61Size64* _enumeratorOnPropertyChangedRegistrationToken;
-    private unsafe global::std.OpaqueBlock67Size64* _enumeratorRenderDevicesOnCollectionChangedRegistrationToken;
-    private unsafe global::std.OpaqueBlock67Size64* _enumeratorCaptureDevicesOnCollectionChangedRegistrationToken;
+    private unsafe global::std.PropertyChangedRegistrationToken* _enumeratorOnPropertyChangedRegistrationToken;
+    private unsafe global::std.CollectionChangedRegistrationToken* _enumeratorRenderDevicesOnCollectionChangedRegistrationToken;
+    private unsafe global::std.CollectionChangedRegistrationToken* _enumeratorCaptureDevicesOnCollectionChangedRegistrationToken;
     private global::System.Collections.ObjectModel.ObservableCollection<global::Gazelle.Clr.AudioRenderDevice> _renderDevices;
     private global::System.Collections.ObjectModel.ObservableCollection<global::Gazelle.Clr.AudioCaptureDevice> _captureDevices;
     private global::Gazelle.Clr.AudioRenderDevice _defaultConsoleRenderDevice;
@@ -26,22 +26,9 @@ namespace Gazelle.Clr
       }
       private set
       {
-        // The name is cut after its last ':' so a qualified name still raises the plain property
-        // name. This name has no colon, so it is used as written.
-        const string fullName = "DefaultConsoleRenderDevice";
-        string propertyName;
-        int index = fullName.LastIndexOf(':');
-        if (0 <= index)
-        {
-          propertyName = fullName.Substring(index + 1);
-        }
-        else
-        {
-          propertyName = fullName;
-        }
-        // SetProperty from BindableBase updates the field and notifies bindings under the given
-        // name.
-        SetProperty(ref _defaultConsoleRenderDevice, value, propertyName);
+        // SetProperty from BindableBase updates the field and notifies bindings under the
+        // property's name.
+        SetProperty(ref _defaultConsoleRenderDevice, value);
         global::System.GC.KeepAlive(this);
       }
     }
@@ -53,18 +40,7 @@ namespace Gazelle.Clr
       }
       private set
       {
-        const string fullName = "DefaultMultimediaRenderDevice";
-        string propertyName;
-        int index = fullName.LastIndexOf(':');
-        if (0 <= index)
-        {
-          propertyName = fullName.Substring(index + 1);
-        }
-        else
-        {
-          propertyName = fullName;
-        }
-        SetProperty(ref _defaultMultimediaRenderDevice, value, propertyName);
+        SetProperty(ref _defaultMultimediaRenderDevice, value);
         global::System.GC.KeepAlive(this);
       }
     }
@@ -76,18 +52,7 @@ namespace Gazelle.Clr
       }
       private set
       {
-        const string fullName = "DefaultCommunicationsRenderDevice";
-        string propertyName;
-        int index = fullName.LastIndexOf(':');
-        if (0 <= index)
-        {
-          propertyName = fullName.Substring(index + 1);
-        }
-        else
-        {
-          propertyName = fullName;
-        }
-        SetProperty(ref _defaultCommunicationsRenderDevice, value, propertyName);
+        SetProperty(ref _defaultCommunicationsRenderDevice, value);
         global::System.GC.KeepAlive(this);
       }
     }
@@ -99,18 +64,7 @@ namespace Gazelle.Clr
       }
       private set
       {
-        const string fullName = "DefaultConsoleCaptureDevice";
-        string propertyName;
-        int index = fullName.LastIndexOf(':');
-        if (0 <= index)
-        {
-          propertyName = fullName.Substring(index + 1);
-        }
-        else
-        {
-          propertyName = fullName;
-        }
-        SetProperty(ref _defaultConsoleCaptureDevice, value, propertyName);
+        SetProperty(ref _defaultConsoleCaptureDevice, value);
         global::System.GC.KeepAlive(this);
       }
     }
@@ -122,18 +76,7 @@ namespace Gazelle.Clr
       }
       private set
       {
-        const string fullName = "DefaultMultimediaCaptureDevice";
-        string propertyName;
-        int index = fullName.LastIndexOf(':');
-        if (0 <= index)
-        {
-          propertyName = fullName.Substring(index + 1);
-        }
-        else
-        {
-          propertyName = fullName;
-        }
-        SetProperty(ref _defaultMultimediaCaptureDevice, value, propertyName);
+        SetProperty(ref _defaultMultimediaCaptureDevice, value);
         global::System.GC.KeepAlive(this);
       }
     }
@@ -145,18 +88,7 @@ namespace Gazelle.Clr
       }
       private set
       {
-        const string fullName = "DefaultCommunicationsCaptureDevice";
-        string propertyName;
-        int index = fullName.LastIndexOf(':');
-        if (0 <= index)
-        {
-          propertyName = fullName.Substring(index + 1);
-        }
-        else
-        {
-          propertyName = fullName;
-        }
-        SetProperty(ref _defaultCommunicationsCaptureDevice, value, propertyName);
+        SetProperty(ref _defaultCommunicationsCaptureDevice, value);
         global::System.GC.KeepAlive(this);
       }
     }

@@ -75,10 +75,9 @@ namespace Gazelle.Clr
     /// </summary>
     public void DownCopy()
     {
-      var destination = RawSamples;
       // Copies in the other direction; the unmanaged destination must have room for Samples.Length
       // floats, or memory beyond it is overwritten.
-      global::System.Runtime.InteropServices.Marshal.Copy(Samples, 0, destination, Samples.Length);
+      global::System.Runtime.InteropServices.Marshal.Copy(Samples, 0, RawSamples, Samples.Length);
       global::System.GC.KeepAlive(this);
     }
     [global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]

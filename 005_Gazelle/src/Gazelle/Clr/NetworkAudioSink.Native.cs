@@ -12,15 +12,15 @@ namespace Gazelle.Clr
     public unsafe NetworkAudioSink(int channelCount, int samplingRate)
     {
       var native = new NativeNetworkAudioSink(channelCount, samplingRate);
-      _sink = NativeHandle.Share<global::std.OpaqueBlock81Size16>(native.Address);
+      _sink = NativeHandle.Share<global::std.NetworkAudioSinkPointer>(native.Address);
       native.Release();
       _id = "network:audio";
       _name = "Network Audio Sink";
       _port = native.Port;
       _isRunning = native.IsRunning;
       _state = (NetworkSinkServiceState)native.State;
-      _sinkOnPropertyChangedRegistrationToken = NativeCallbacks.Register<global::std.OpaqueBlock61Size64, NetworkAudioSink>(native.Address, "PropertyChanged", this, (s, e) => s.SinkOnPropertyChanged());
-      _sinkOnSampleDataReceivedRegistrationToken = NativeCallbacks.Register<global::std.OpaqueBlock64Size64, NetworkAudioSink>(native.Address, "SampleDataReceived", this, (s, e) => s.SinkOnSampleDataReceived((SampleBlock)e));
+      _sinkOnPropertyChangedRegistrationToken = NativeCallbacks.Register<global::std.PropertyChangedRegistrationToken, NetworkAudioSink>(native.Address, "PropertyChanged", this, (s, e) => s.SinkOnPropertyChanged());
+      _sinkOnSampleDataReceivedRegistrationToken = NativeCallbacks.Register<global::std.SinkSampleDataReceivedRegistrationToken, NetworkAudioSink>(native.Address, "SampleDataReceived", this, (s, e) => s.SinkOnSampleDataReceived((SampleBlock)e));
     }
 
     ~NetworkAudioSink()
@@ -43,7 +43,7 @@ namespace Gazelle.Clr
     /// </summary>
     private void SinkOnSampleDataReceived(SampleBlock block)
     {
-      raise_SampleDataReceived(this, NativeSamples.Take(ref _sampleBuffer1, ref _sampleBuffer2, block));
+      RaiseSampleDataReceived(this, NativeSamples.Take(ref _sampleBuffer1, ref _sampleBuffer2, block));
     }
 
     /// <summary>

@@ -5,9 +5,9 @@ namespace Gazelle.Clr
     , global::System.IDisposable
   {
     private AudioSampleDataEventHandler? _sampleDataReceived;
-    private unsafe global::std.OpaqueBlock81Size16* _sink;
-    private unsafe global::std.OpaqueBlock61Size64* _sinkOnPropertyChangedRegistrationToken;
-    private unsafe global::std.OpaqueBlock64Size64* _sinkOnSampleDataReceivedRegistrationToken;
+    private unsafe global::std.NetworkAudioSinkPointer* _sink;
+    private unsafe global::std.PropertyChangedRegistrationToken* _sinkOnPropertyChangedRegistrationToken;
+    private unsafe global::std.SinkSampleDataReceivedRegistrationToken* _sinkOnSampleDataReceivedRegistrationToken;
     private string _id;
     private string _name;
     private int _port;
@@ -30,12 +30,12 @@ namespace Gazelle.Clr
         global::System.GC.KeepAlive(this);
       }
     }
-    protected void raise_SampleDataReceived(object? value0, global::Gazelle.Clr.AudioSampleDataEventArgs value1)
+    protected void RaiseSampleDataReceived(object? sender, global::Gazelle.Clr.AudioSampleDataEventArgs e)
     {
       var handler = _sampleDataReceived;
       if (handler != null)
       {
-        handler.Invoke(value0, value1);
+        handler.Invoke(sender, e);
       }
     }
     public string Id { get { return _id; } }
@@ -50,7 +50,7 @@ namespace Gazelle.Clr
       {
         // Writes the port into the native sink at offset 280; _port keeps its old value until it
         // is updated elsewhere, so the getter can return a stale port right after a set.
-        global::Module1.baq(*(long*)Sink + 280L, value);
+        global::NativeMethods.SetPort(*(long*)Sink + global::GazelleCore.NativeNetworkAudioSink.PortOffset, value);
         global::System.GC.KeepAlive(this);
       }
     }
@@ -66,7 +66,7 @@ namespace Gazelle.Clr
       {
         // Writes the running flag at offset 448 of the native sink. As with Port, the cached
         // _isRunning is not updated by this setter.
-        global::Module1.aqf(*(long*)Sink + 448L, value);
+        global::NativeMethods.SetIsRunning(*(long*)Sink + global::GazelleCore.NativeNetworkAudioSink.IsRunningOffset, value);
         global::System.GC.KeepAlive(this);
       }
     }
@@ -79,18 +79,7 @@ namespace Gazelle.Clr
       // Only the class itself changes State, and each change raises a notification named "State".
       private set
       {
-        const string fullName = "State";
-        string propertyName;
-        int index = fullName.LastIndexOf(':');
-        if (0 <= index)
-        {
-          propertyName = fullName.Substring(index + 1);
-        }
-        else
-        {
-          propertyName = fullName;
-        }
-        SetProperty(ref _state, value, propertyName);
+        SetProperty(ref _state, value);
         global::System.GC.KeepAlive(this);
       }
     }
@@ -102,7 +91,7 @@ namespace Gazelle.Clr
     {
       ReleaseNative();
     }
-    private unsafe global::std.OpaqueBlock81Size16* Sink { get { return _sink; } }
+    private unsafe global::std.NetworkAudioSinkPointer* Sink { get { return _sink; } }
     [global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
     {

@@ -17,7 +17,7 @@ namespace Gazelle.Clr
         /// </summary>
         internal unsafe VideoCaptureDevice(long device)
         {
-            this._device = NativeHandle.Share<OpaqueBlock89Size16>(device);
+            this._device = NativeHandle.Share<VideoCaptureDevicePointer>(device);
             NativeVideoCaptureDevice native = this.Native;
             this._name = native.Name;
             this._id = native.Id;
@@ -25,10 +25,10 @@ namespace Gazelle.Clr
             this._propertyEntries = CreatePropertyEntries(native);
             this._selectedFormat = this._formats[native.CurrentFormat];
             this._isRunning = native.IsRunning;
-            this._deviceOnPropertyChangedRegistrationToken = NativeCallbacks.Register<OpaqueBlock61Size64, VideoCaptureDevice>(device, "PropertyChanged", this, (d, e) => d.DeviceOnPropertyChanged((string)e));
-            this._deviceOnFrameCapturedRegistrationToken = NativeCallbacks.Register<OpaqueBlock70Size64, VideoCaptureDevice>(device, "FrameCaptured", this, (d, e) => d.DeviceOnFrameCaptured((FrameBlock)e));
+            this._deviceOnPropertyChangedRegistrationToken = NativeCallbacks.Register<PropertyChangedRegistrationToken, VideoCaptureDevice>(device, "PropertyChanged", this, (d, e) => d.DeviceOnPropertyChanged((string)e));
+            this._deviceOnFrameCapturedRegistrationToken = NativeCallbacks.Register<FrameCapturedRegistrationToken, VideoCaptureDevice>(device, "FrameCaptured", this, (d, e) => d.DeviceOnFrameCaptured((FrameBlock)e));
             // The native error data comes as its address.
-            this._deviceOnFrameErrorOccurredRegistrationToken = NativeCallbacks.Register<OpaqueBlock71Size64, VideoCaptureDevice>(device, "FrameErrorOccurred", this, (d, e) => d.DeviceOnFrameErrorOccurred((Core.VideoCaptureDevice*)device, (Core.VideoCaptureDevice.FrameErrorOccurredEventArgs*)(long)e));
+            this._deviceOnFrameErrorOccurredRegistrationToken = NativeCallbacks.Register<FrameErrorOccurredRegistrationToken, VideoCaptureDevice>(device, "FrameErrorOccurred", this, (d, e) => d.DeviceOnFrameErrorOccurred((Core.VideoCaptureDevice*)device, (Core.VideoCaptureDevice.FrameErrorOccurredEventArgs*)(long)e));
         }
 
         ~VideoCaptureDevice()

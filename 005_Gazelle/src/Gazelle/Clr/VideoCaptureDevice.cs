@@ -61,8 +61,7 @@ namespace Gazelle.Clr
             {
                 // This setter only forwards the format to the native device; the getter keeps
                 // returning _selectedFormat until that field is assigned.
-                long device = *(long*)this.Device;
-                NativeMethods.SetCurrentFormat(device + 608L, value.Format);
+                NativeMethods.SetCurrentFormat(*(long*)this.Device + GazelleCore.NativeVideoCaptureDevice.CurrentFormatOffset, value.Format);
             }
         }
 
@@ -87,7 +86,7 @@ namespace Gazelle.Clr
             {
                 // This setter only forwards to the native device; the getter reads the stored
                 // _isRunning.
-                NativeMethods.SetIsRunning(*(long*)this.Device + 872L, value);
+                NativeMethods.SetIsRunning(*(long*)this.Device + GazelleCore.NativeVideoCaptureDevice.IsRunningOffset, value);
             }
         }
         public double ActualFrameRate
@@ -112,7 +111,7 @@ namespace Gazelle.Clr
             this.FreeNativeResources();
         }
 
-        private unsafe OpaqueBlock89Size16* Device
+        private unsafe VideoCaptureDevicePointer* Device
         {
             get
             {
@@ -176,10 +175,10 @@ namespace Gazelle.Clr
         }
         #endregion
 
-        private unsafe OpaqueBlock89Size16* _device;
-        private unsafe OpaqueBlock61Size64* _deviceOnPropertyChangedRegistrationToken;
-        private unsafe OpaqueBlock70Size64* _deviceOnFrameCapturedRegistrationToken;
-        private unsafe OpaqueBlock71Size64* _deviceOnFrameErrorOccurredRegistrationToken;
+        private unsafe VideoCaptureDevicePointer* _device;
+        private unsafe PropertyChangedRegistrationToken* _deviceOnPropertyChangedRegistrationToken;
+        private unsafe FrameCapturedRegistrationToken* _deviceOnFrameCapturedRegistrationToken;
+        private unsafe FrameErrorOccurredRegistrationToken* _deviceOnFrameErrorOccurredRegistrationToken;
 
         private string _name;
         private string _id;

@@ -6,20 +6,12 @@ using GazelleCore;
 /// The native entry points that the wrapper classes call, over the stand-in core: member writes go
 /// through the member's address (object address plus offset) to the object that holds it.
 /// </summary>
-internal static unsafe class Module1
+internal static unsafe class NativeMethods
 {
-    /// <summary>
-    /// Sets a bool member of a native object (a device's or sink's running flag).
-    /// </summary>
-    internal static void aqf(long address, bool value)
-    {
-        NativeObject.SetMember(address, value ? 1 : 0);
-    }
-
     /// <summary>
     /// Sets an int member of a native object (the sink's port).
     /// </summary>
-    internal static void baq(long address, int value)
+    internal static void SetPort(long address, int value)
     {
         NativeObject.SetMember(address, value);
     }
@@ -68,10 +60,7 @@ internal static unsafe class Module1
         NativeMemory.Free((void*)addresses[0]);
         addresses[0] = addresses[1] = addresses[2] = 0;
     }
-}
 
-internal static class NativeMethods
-{
     /// <summary>
     /// Selects a camera's format by the index that VideoCaptureFormat.Format holds.
     /// </summary>
@@ -80,6 +69,9 @@ internal static class NativeMethods
         NativeObject.SetMember(address, format);
     }
 
+    /// <summary>
+    /// Sets a bool member of a native object (a device's or sink's running flag).
+    /// </summary>
     internal static void SetIsRunning(long address, bool value)
     {
         NativeObject.SetMember(address, value ? 1 : 0);
