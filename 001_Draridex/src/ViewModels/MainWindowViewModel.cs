@@ -164,9 +164,8 @@ namespace Draridex.ViewModels
 
         private void MainDataModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (sender is MainDataModel)
+            if (sender is MainDataModel mainDataModel)
             {
-                var mainDataModel = (MainDataModel)sender;
                 switch (e.PropertyName)
                 {
                     case nameof(MainDataModel.WindowState):
@@ -193,9 +192,8 @@ namespace Draridex.ViewModels
 
         private void SelectedLogicOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (sender is Logic)
+            if (sender is Logic logic)
             {
-                var logic = (Logic)sender;
                 switch (e.PropertyName)
                 {
                     case nameof(Logic.Status):

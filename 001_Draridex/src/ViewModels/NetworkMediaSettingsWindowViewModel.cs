@@ -162,9 +162,8 @@ namespace Draridex.ViewModels
 
         private void MainDataModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (sender is MainDataModel)
+            if (sender is MainDataModel mainDataModel)
             {
-                var mainDataModel = (MainDataModel)sender;
                 switch (e.PropertyName)
                 {
                     case nameof(MainDataModel.NetworkMediaPort):
@@ -199,9 +198,9 @@ namespace Draridex.ViewModels
             ServerState = networkMediaServerState;
         }
 
-        private void MainDataModelOnNetworkMediaServerIpAddressChanged(string networkMediaIpAddress)
+        private void MainDataModelOnNetworkMediaServerIpAddressChanged(string networkMediaServerIpAddress)
         {
-            ServerIpAddress = networkMediaIpAddress;
+            ServerIpAddress = networkMediaServerIpAddress;
         }
 
         private void MainDataModelOnNetworkAudioBasePortChanged(int networkAudioBasePort)
@@ -260,7 +259,7 @@ namespace Draridex.ViewModels
 
             var windowManagementServiceRequest = new WindowManagementServiceRequest();
             windowManagementServiceRequest.DialogResult = true;
-            var windowManagementServiceResponse = RaiseServiceRequested(windowManagementServiceRequest) as WindowManagementServiceResponse;
+            RaiseServiceRequested(windowManagementServiceRequest);
         }
 
         private bool OkCommandOnCanExecute()

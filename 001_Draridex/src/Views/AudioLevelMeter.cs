@@ -58,34 +58,34 @@ namespace Draridex.Views
         {
             base.OnRender(drawingContext);
             drawingContext.DrawRectangle(Background, null, new Rect(0, 0, ActualWidth, ActualHeight));
-            // d is the horizontal pitch (bar width plus gap). e is the vertical pitch (a cell plus
-            // a gap, each Height tall).
-            double d = MeshSize.Width + MeshSize.Height, e = 2 * MeshSize.Height;
+            // The horizontal pitch is a bar width plus a gap; the vertical pitch is a cell plus a
+            // gap, each Height tall.
+            double horizontalPitch = MeshSize.Width + MeshSize.Height, verticalPitch = 2 * MeshSize.Height;
             var center = new Size(0.5 * (ActualWidth - MeshSize.Width), 0.5 * (ActualHeight - MeshSize.Height));
             // Offsets the pattern so one bar lands exactly in the centre. For example, width 200
-            // with a (32,3) mesh gives centre 84 and d 35, so dw is 11 and the bars start at 14,
-            // 49 and 84.
-            var dw = center.Width - d * Math.Floor(center.Width / d) - MeshSize.Height;
-            var dh = center.Height - e * Math.Floor(center.Height / e) - MeshSize.Height;
+            // with a (32,3) mesh gives centre 84 and a horizontal pitch of 35, so dw is 11 and the
+            // bars start at 14, 49 and 84.
+            var dw = center.Width - horizontalPitch * Math.Floor(center.Width / horizontalPitch) - MeshSize.Height;
+            var dh = center.Height - verticalPitch * Math.Floor(center.Height / verticalPitch) - MeshSize.Height;
             var h = dh + 0.5 * MeshSize.Height;
-            for (var x = dw + MeshSize.Height; x < this.ActualWidth - MeshSize.Width; x += d)
+            for (var x = dw + MeshSize.Height; x < this.ActualWidth - MeshSize.Width; x += horizontalPitch)
             {
                 // This weight is 1 at the centre bar and falls off toward the edges. At the
                 // centre, a level of 1 reaches the top and 0 reaches the middle.
-                var rX = Math.Cos(Math.PI * (x - center.Width) / ActualWidth);
+                var weight = Math.Cos(Math.PI * (x - center.Width) / ActualWidth);
                 // The top edge snaps up and the bottom edge snaps down onto the row grid, so a bar
                 // always covers whole cells.
-                var y0 = e * Math.Floor((0.5 * ActualHeight * (1 - rX * InputLevel.Maximum) - h) / e) + h;
-                var y1 = e * Math.Ceiling((0.5 * ActualHeight * (1 - rX * InputLevel.Minimum) - h) / e) + h;
+                var y0 = verticalPitch * Math.Floor((0.5 * ActualHeight * (1 - weight * InputLevel.Maximum) - h) / verticalPitch) + h;
+                var y1 = verticalPitch * Math.Ceiling((0.5 * ActualHeight * (1 - weight * InputLevel.Minimum) - h) / verticalPitch) + h;
                 drawingContext.DrawRectangle(Foreground, null, new Rect(x, y0, MeshSize.Width, y1 - y0));
             }
             // These gap stripes must be painted after the bars, because painting over the bars in
             // the background brush is what cuts them into cells.
-            for (var x = dw; x < ActualWidth; x += d)
+            for (var x = dw; x < ActualWidth; x += horizontalPitch)
             {
                 drawingContext.DrawRectangle(Background, null, new Rect(x, 0, MeshSize.Height, ActualHeight));
             }
-            for (var y = dh; y < ActualHeight; y += e)
+            for (var y = dh; y < ActualHeight; y += verticalPitch)
             {
                 drawingContext.DrawRectangle(Background, null, new Rect(0, y, ActualWidth, MeshSize.Height));
             }
