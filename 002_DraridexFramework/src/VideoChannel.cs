@@ -447,8 +447,7 @@ namespace Draridex.Framework
         {
             if (Equals(Dispatcher.Thread, System.Threading.Thread.CurrentThread))
             {
-                var deviceTarget = sender as VideoChannelTarget;
-                if (deviceTarget != null)
+                if (sender is VideoChannelTarget)
                 {
                     UpdateImage(e.FrameSize, e.FrameStride, e.FrameData);
                 }
@@ -534,8 +533,7 @@ namespace Draridex.Framework
         {
             if (Equals(Dispatcher.Thread, System.Threading.Thread.CurrentThread))
             {
-                var mediaPlayer = sender as SynchronousMediaPlayer;
-                if (mediaPlayer != null)
+                if (sender is SynchronousMediaPlayer)
                 {
                     UpdateImage(e.FrameSize, e.FrameStride, e.FrameData);
                 }
@@ -559,7 +557,7 @@ namespace Draridex.Framework
                 }
                 else
                 {
-                    SetProperty(ref _selectedFormat, (VideoCaptureFormat)null, "SelectedFormat");
+                    SetProperty(ref _selectedFormat, null, "SelectedFormat");
                 }
             }
         }
