@@ -107,7 +107,7 @@ namespace Draridex.GazeTracking.DataModels
       this.Dispose(true);
       // Runs after Dispose(true) so that a finalizer in a derived class does not run again for an
       // object already disposed.
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
   public class CalibrationSample : IDisposable
@@ -217,7 +217,7 @@ namespace Draridex.GazeTracking.DataModels
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
   public class CalibrationData : IDisposable
@@ -276,7 +276,7 @@ namespace Draridex.GazeTracking.DataModels
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }

@@ -41,8 +41,8 @@ namespace Draridex.GazeTracking.DataModels
 
             unsafe
             {
-                _implementation = Module1.@new();
-                _visageOnPropertyChangedRegistrationToken = Module1.RegisterOnPropertyChanged(_implementation);
+                _implementation = NativeMethods.Allocate();
+                _visageOnPropertyChangedRegistrationToken = NativeMethods.RegisterOnPropertyChanged(_implementation);
             }
         }
 
@@ -62,7 +62,7 @@ namespace Draridex.GazeTracking.DataModels
         /// <summary>
         /// The full teardown of Dispose(true); a second call finds nothing left to do.
         /// </summary>
-        private unsafe void abm()
+        private unsafe void Destroy()
         {
             // Leaving the mode closes the recording files or ends the calibration.
             Mode = GazeTrackingMode.Tracking;
@@ -77,7 +77,7 @@ namespace Draridex.GazeTracking.DataModels
 
             if (_visageOnPropertyChangedRegistrationToken != null)
             {
-                Module1.UnregisterOnPropertyChanged(_visageOnPropertyChangedRegistrationToken);
+                NativeMethods.UnregisterOnPropertyChanged(_visageOnPropertyChangedRegistrationToken);
                 _visageOnPropertyChangedRegistrationToken = null;
             }
 
@@ -93,7 +93,7 @@ namespace Draridex.GazeTracking.DataModels
     [StructLayout(LayoutKind.Sequential, Size = 7976)]
     internal unsafe struct GazeTrackingLogicImplementation
     {
-        public std.cc* OnPropertyChangedRegistration;
+        public std.PropertyChangedRegistrationToken* OnPropertyChangedRegistration;
     }
 }
 
@@ -102,31 +102,31 @@ namespace std
     /// <summary>
     /// The registration token of the native implementation's property callback.
     /// </summary>
-    internal unsafe struct cc
+    internal unsafe struct PropertyChangedRegistrationToken
     {
         public Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation* Owner;
     }
 }
 
 /// <summary>
-/// Allocation, destruction and freeing of 004's native blocks, in native memory.
+/// Allocation, destruction and freeing of the logic's native blocks, in native memory.
 /// </summary>
-internal static unsafe class Module1
+internal static unsafe class NativeMethods
 {
-    internal static Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation* @new()
+    internal static Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation* Allocate()
     {
         return (Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation*)NativeMemory.AllocZeroed((nuint)sizeof(Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation));
     }
 
-    internal static std.cc* RegisterOnPropertyChanged(Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation* implementation)
+    internal static std.PropertyChangedRegistrationToken* RegisterOnPropertyChanged(Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation* implementation)
     {
-        var token = (std.cc*)NativeMemory.AllocZeroed((nuint)sizeof(std.cc));
+        var token = (std.PropertyChangedRegistrationToken*)NativeMemory.AllocZeroed((nuint)sizeof(std.PropertyChangedRegistrationToken));
         token->Owner = implementation;
         implementation->OnPropertyChangedRegistration = token;
         return token;
     }
 
-    internal static void UnregisterOnPropertyChanged(std.cc* token)
+    internal static void UnregisterOnPropertyChanged(std.PropertyChangedRegistrationToken* token)
     {
         token->Owner->OnPropertyChangedRegistration = null;
         NativeMemory.Free(token);
@@ -135,7 +135,7 @@ internal static unsafe class Module1
     /// <summary>
     /// The destructor: a registration still held (the finalizer's path) is released with it.
     /// </summary>
-    internal static void nx(Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation* implementation)
+    internal static void Destruct(Draridex.GazeTracking.DataModels.GazeTrackingLogicImplementation* implementation)
     {
         if (implementation->OnPropertyChangedRegistration != null)
         {
@@ -143,7 +143,7 @@ internal static unsafe class Module1
         }
     }
 
-    internal static void delete(void* pointer, ulong size)
+    internal static void Free(void* pointer, ulong size)
     {
         NativeMemory.Clear(pointer, (nuint)size);
         NativeMemory.Free(pointer);

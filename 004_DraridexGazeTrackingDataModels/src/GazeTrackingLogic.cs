@@ -18,7 +18,7 @@ namespace Draridex.GazeTracking.DataModels
 
         private Dispatcher _dispatcher;
         private unsafe GazeTrackingLogicImplementation* _implementation;
-        private unsafe std.cc* _visageOnPropertyChangedRegistrationToken;
+        private unsafe std.PropertyChangedRegistrationToken* _visageOnPropertyChangedRegistrationToken;
         private VideoChannel _eyeCameraChannel;
         private VideoChannel _frontCameraChannel;
         private AudioChannel _microphoneChannel;
@@ -399,10 +399,10 @@ namespace Draridex.GazeTracking.DataModels
                 var implementation = Implementation;
                 if (implementation != null)
                 {
-                    Module1.nx(implementation);
+                    NativeMethods.Destruct(implementation);
                     // The byte count passed here must match the size used when the native object
                     // was allocated.
-                    Module1.delete((void*)implementation, 7976ul);
+                    NativeMethods.Free(implementation, (ulong)sizeof(GazeTrackingLogicImplementation));
                 }
                 _implementation = null;
             }
@@ -644,11 +644,11 @@ namespace Draridex.GazeTracking.DataModels
         [HandleProcessCorruptedStateExceptions]
         protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // An explicit dispose runs the full teardown in abm; the finalizer path only frees the
+            // An explicit dispose runs the full teardown in Destroy; the finalizer path only frees the
             // native implementation, since other managed objects may already be finalized.
             if (disposing)
             {
-                abm();
+                Destroy();
             }
             else
             {
