@@ -310,9 +310,7 @@ namespace Draridex.GazeTracking.ViewModels
 		private bool SelectVideoFolderCommandOnCanExecute()
 		{
 			// The command is enabled only while a Logic is attached.
-			bool result = (this.Logic != null);
-
-			return result;
+			return this.Logic != null;
 		}
 	}
 }

@@ -144,7 +144,7 @@ namespace Draridex.GazeTracking.Views
         {
             ImageSourceProperty = DependencyProperty.Register
             (
-                $"{nameof(ImageSource)}",
+                nameof(ImageSource),
                 typeof(BitmapSource),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -155,7 +155,7 @@ namespace Draridex.GazeTracking.Views
             );
             IsMarkerVisibleProperty = DependencyProperty.Register
             (
-                $"{nameof(IsMarkerVisible)}",
+                nameof(IsMarkerVisible),
                 typeof(bool),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -166,7 +166,7 @@ namespace Draridex.GazeTracking.Views
             );
             MarkerPositionProperty = DependencyProperty.Register
             (
-                $"{nameof(MarkerPosition)}",
+                nameof(MarkerPosition),
                 typeof(Point),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -177,7 +177,7 @@ namespace Draridex.GazeTracking.Views
             );
             MarkerSizeScaleProperty = DependencyProperty.Register
             (
-                $"{nameof(MarkerSizeScale)}",
+                nameof(MarkerSizeScale),
                 typeof(MarkerSizeScale),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -188,7 +188,7 @@ namespace Draridex.GazeTracking.Views
             );
             MarkerSizeProperty = DependencyProperty.Register
             (
-                $"{nameof(MarkerSize)}",
+                nameof(MarkerSize),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -199,7 +199,7 @@ namespace Draridex.GazeTracking.Views
             );
             MarkerFillBrushProperty = DependencyProperty.Register
             ( 
-                $"{nameof(MarkerFillBrush)}",
+                nameof(MarkerFillBrush),
                 typeof(Brush), 
                 typeof(CameraView), 
                 new PropertyMetadata
@@ -210,7 +210,7 @@ namespace Draridex.GazeTracking.Views
             );
             MarkerStrokeThicknessProperty = DependencyProperty.Register
             (
-                $"{nameof(MarkerStrokeThickness)}",
+                nameof(MarkerStrokeThickness),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -221,7 +221,7 @@ namespace Draridex.GazeTracking.Views
             );
             MarkerStrokeBrushProperty = DependencyProperty.Register
             (
-                $"{nameof(MarkerStrokeBrush)}",
+                nameof(MarkerStrokeBrush),
                 typeof(Brush), 
                 typeof(CameraView), 
                 new PropertyMetadata
@@ -232,7 +232,7 @@ namespace Draridex.GazeTracking.Views
             );
             MarkerOpacityProperty = DependencyProperty.Register
             (
-                $"{nameof(MarkerOpacity)}",
+                nameof(MarkerOpacity),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -243,7 +243,7 @@ namespace Draridex.GazeTracking.Views
             );
             ImageScalingFactorPropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ImageScalingFactor)}",
+                nameof(ImageScalingFactor),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -255,7 +255,7 @@ namespace Draridex.GazeTracking.Views
             ImageScalingFactorProperty = ImageScalingFactorPropertyKey.DependencyProperty;
             ViewScalingFactorPropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ViewScalingFactor)}",
+                nameof(ViewScalingFactor),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -267,7 +267,7 @@ namespace Draridex.GazeTracking.Views
             ViewScalingFactorProperty = ViewScalingFactorPropertyKey.DependencyProperty;
             ActualImageWidthPropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ActualImageWidth)}",
+                nameof(ActualImageWidth),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -279,7 +279,7 @@ namespace Draridex.GazeTracking.Views
             ActualImageWidthProperty = ActualImageWidthPropertyKey.DependencyProperty;
             ActualImageHeightPropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ActualImageHeight)}",
+                nameof(ActualImageHeight),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -291,7 +291,7 @@ namespace Draridex.GazeTracking.Views
             ActualImageHeightProperty = ActualImageHeightPropertyKey.DependencyProperty;
             ActualMarkerPositionXPropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ActualMarkerPositionX)}",
+                nameof(ActualMarkerPositionX),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -302,7 +302,7 @@ namespace Draridex.GazeTracking.Views
             ActualMarkerPositionXProperty = ActualMarkerPositionXPropertyKey.DependencyProperty;
             ActualMarkerPositionYPropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ActualMarkerPositionY)}",
+                nameof(ActualMarkerPositionY),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -313,7 +313,7 @@ namespace Draridex.GazeTracking.Views
             ActualMarkerPositionYProperty = ActualMarkerPositionYPropertyKey.DependencyProperty;
             ActualMarkerSizePropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ActualMarkerSize)}",
+                nameof(ActualMarkerSize),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata(0.0)
@@ -321,7 +321,7 @@ namespace Draridex.GazeTracking.Views
             ActualMarkerSizeProperty = ActualMarkerSizePropertyKey.DependencyProperty;
             ActualMarkerMarginPropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ActualMarkerMargin)}",
+                nameof(ActualMarkerMargin),
                 typeof(Thickness),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -332,7 +332,7 @@ namespace Draridex.GazeTracking.Views
             ActualMarkerMarginProperty = ActualMarkerMarginPropertyKey.DependencyProperty;
             ActualMarkerStrokeThicknessPropertyKey = DependencyProperty.RegisterReadOnly
             (
-                $"{nameof(ActualMarkerStrokeThickness)}",
+                nameof(ActualMarkerStrokeThickness),
                 typeof(double),
                 typeof(CameraView),
                 new PropertyMetadata
@@ -384,7 +384,7 @@ namespace Draridex.GazeTracking.Views
         {
             UpdateActualMarkerPosition();
         }
-        protected virtual void OnMarkerSizeScaleChanged(MarkerSizeScale oldvalue, MarkerSizeScale newValue)
+        protected virtual void OnMarkerSizeScaleChanged(MarkerSizeScale oldValue, MarkerSizeScale newValue)
         {
             UpdateActualMarkerSize();
             UpdateActualMarkerStrokeThickness();

@@ -347,11 +347,11 @@ namespace Draridex.GazeTracking.Views
 		//
 		// CameraView
 		//
-		protected override void OnMarkerSizeScaleChanged(MarkerSizeScale oldvalue, MarkerSizeScale newValue)
+		protected override void OnMarkerSizeScaleChanged(MarkerSizeScale oldValue, MarkerSizeScale newValue)
 		{
 			// Both sub-marker size and stroke depend on which scale mode is active, so both are
 			// recomputed. The ROI is not, because it ignores the mode.
-			base.OnMarkerSizeScaleChanged(oldvalue, newValue);
+			base.OnMarkerSizeScaleChanged(oldValue, newValue);
 
 			UpdateActualSubMarkerSize();
 			UpdateActualSubMarkerStrokeThickness();

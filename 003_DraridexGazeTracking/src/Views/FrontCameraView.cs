@@ -178,7 +178,7 @@ namespace Draridex.GazeTracking.Views
         {
             if (_image != null)
             {
-                _image.PreviewMouseRightButtonDown -= ImageOnPreviewMouseLeftButtonDown;
+                _image.PreviewMouseRightButtonDown -= ImageOnPreviewMouseRightButtonDown;
                 _image = null;
             }
 
@@ -189,7 +189,7 @@ namespace Draridex.GazeTracking.Views
             _image = GetTemplateChild("_image") as Image;
             if (_image != null)
             {
-                _image.PreviewMouseRightButtonDown += ImageOnPreviewMouseLeftButtonDown;
+                _image.PreviewMouseRightButtonDown += ImageOnPreviewMouseRightButtonDown;
             }
         }
 
@@ -197,9 +197,9 @@ namespace Draridex.GazeTracking.Views
         /// Both actual values depend on the scale mode and on both factors, so a change to any of
         /// these recomputes both.
         /// </summary>
-        protected override void OnMarkerSizeScaleChanged(MarkerSizeScale oldvalue, MarkerSizeScale newValue)
+        protected override void OnMarkerSizeScaleChanged(MarkerSizeScale oldValue, MarkerSizeScale newValue)
         {
-            base.OnMarkerSizeScaleChanged(oldvalue, newValue);
+            base.OnMarkerSizeScaleChanged(oldValue, newValue);
             UpdateActualSubMarkerSize();
             UpdateActualSubMarkerStrokeThickness();
         }
@@ -291,10 +291,9 @@ namespace Draridex.GazeTracking.Views
         }
 
         /// <summary>
-        /// This handler is attached to PreviewMouseRightButtonDown, so it runs on right-button
-        /// presses. It acts only while the marker is visible and Ctrl is held.
+        /// It acts only while the marker is visible and Ctrl is held.
         /// </summary>
-        private void ImageOnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void ImageOnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (IsMarkerVisible == true
              && Keyboard.Modifiers.HasFlag(ModifierKeys.Control))
