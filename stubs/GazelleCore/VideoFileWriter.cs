@@ -69,7 +69,7 @@ namespace GazelleCore
             _reader = new BinaryReader(File.OpenRead(fileName));
             try
             {
-                if (Encoding.ASCII.GetString(_reader.ReadBytes(4)) != VideoFileWriter.Magic)
+                if (Encoding.ASCII.GetString(_reader.ReadBytes(VideoFileWriter.Magic.Length)) != VideoFileWriter.Magic)
                 {
                     throw new InvalidDataException("The file is not a Gazelle video file.");
                 }
