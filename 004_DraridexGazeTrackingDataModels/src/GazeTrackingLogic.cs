@@ -644,8 +644,8 @@ namespace Draridex.GazeTracking.DataModels
         [HandleProcessCorruptedStateExceptions]
         protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // An explicit dispose runs the full teardown in Destroy; the finalizer path only frees the
-            // native implementation, since other managed objects may already be finalized.
+            // An explicit dispose runs the full teardown in Destroy; the finalizer path only frees
+            // the native implementation, since other managed objects may already be finalized.
             if (disposing)
             {
                 Destroy();
